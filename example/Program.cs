@@ -58,10 +58,10 @@ public static class Program
 
     RunUntil(() => StageHandler.envState == StageHandler.METRO_STATE, 60);
     Say("Leaving the city: passage placed, env state " + StageHandler.envState + " (metro), score " + ScoreHandler.currentScore);
-    float before = ScoreHandler.currentScore;
-    RunUntil(() => LoopHandler.metroReachedAch == 1, 30);
+    float before = 0;
+    RunUntil(() => LoopHandler.metroReachedAch == 1 || (before = ScoreHandler.currentScore) < 0, 30);
     Frames(1);
-    Say("Metro reached: +" + StageHandler.ENV_SCORE + " points (" + before + " -> " + ScoreHandler.currentScore + " with distance), metro flag " + LoopHandler.metroReachedAch + ", background " + scene.camera.backgroundColor);
+    Say("Metro passage reached: score " + before + " -> " + ScoreHandler.currentScore + " (+" + StageHandler.ENV_SCORE + " and the distance), metro flag " + LoopHandler.metroReachedAch + ", background " + scene.camera.backgroundColor);
     RunUntil(() => LoopHandler.sunsetReachedAch == 1, 60);
     Frames(1);
     Say("Back in the city at sunset: env time " + StageHandler.envTime + ", sunset light on " + scene.stage.sunsetLight.activeSelf + ", fog " + RenderSettings.fogColor + ", lightmap " + LightmapSettings.lightmaps[0].lightmapFar.name);

@@ -26,7 +26,7 @@ public static class Fresh
   {
     // Arrays and collections are copied, so what a test adds to them goes with it.
     foreach ((FieldInfo field, object value) in firstValues)
-      field.SetValue(null, value is Array array ? array.Clone() : value is ICollection ? Activator.CreateInstance(value.GetType()) : value);
+      field.SetValue(null, value is Array array ? array.Clone() : value is IEnumerable && !(value is string) ? Activator.CreateInstance(value.GetType()) : value);
     UnityEngine.Random.InitState(1);
     return GameScene.Build(platform);
   }
