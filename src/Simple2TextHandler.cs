@@ -23,12 +23,10 @@ public class Simple2TextHandler : MonoBehaviour
 
   [NonSerialized]
   public int state = Simple2TextHandler.NONE;
-  private int textType = Simple2TextHandler.NONE;
   private float showTimer;
 
   public virtual void Init(int type)
   {
-    this.textType = type;
     this.showTimer = 0;
     this.firstText.gameObject.SetActive(true);
     this.secondText.gameObject.SetActive(true);
@@ -49,7 +47,6 @@ public class Simple2TextHandler : MonoBehaviour
   {
     this.firstText.gameObject.SetActive(false);
     this.secondText.gameObject.SetActive(false);
-    this.textType = Simple2TextHandler.NONE;
     this.showTimer = 0;
     this.state = Simple2TextHandler.NONE;
   } //Clear
