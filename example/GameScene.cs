@@ -2,6 +2,9 @@
 // camera, the lights, skies and lightmaps, the LoopHandler with its screen elements, the stage with
 // its handlers and prefabs, the audio manager and a GameCenterManager object.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -13,6 +16,25 @@ public class GameScene
   public AudioManager audio;
   public Simple2TextHandler startText;
   public GameObject gameCenterManager;
+
+  private static readonly List<(FieldInfo field, object value)> firstValues = typeof(LoopHandler).Assembly.GetTypes()
+    .Concat(typeof(Prime31.PlayGameServices).Assembly.GetTypes())
+    .Where(type => !type.ContainsGenericParameters)
+    .SelectMany(type => type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+    .Where(field => !field.IsLiteral && !field.IsInitOnly)
+    .Select(field => (field, field.GetValue(null))).ToList();
+
+  /// <summary>Launches the game as a new process of the device would: every static of the game and of
+  /// the stand-ins back to its first value, the random numbers from the seed, then the scene built
+  /// anew, its PlayerPrefs read back from their file.</summary>
+  public static GameScene Launch(RuntimePlatform platform, int seed)
+  {
+    // Arrays and collections are copied, so what one launch adds to them goes with it.
+    foreach ((FieldInfo field, object value) in firstValues)
+      field.SetValue(null, value is Array array ? array.Clone() : value is IEnumerable && !(value is string) ? Activator.CreateInstance(value.GetType()) : value);
+    UnityEngine.Random.InitState(seed);
+    return Build(platform);
+  }
 
   /// <summary>Builds the scene on a new, empty one, for a device of the given platform.</summary>
   public static GameScene Build(RuntimePlatform platform)

@@ -1,7 +1,8 @@
-// The example: the host's part of the game. It builds the scene, plays an Android device, runs
-// frames, touches buttons, gives the player's input (a turn at a crossing, deaths, pickups and a coin
-// reward) and prints what the game does.
+// The example: the host's part of the game. It builds the scene, plays an Android device from a new
+// install, runs frames, touches buttons, gives the player's input (a turn at a crossing, deaths,
+// pickups and a coin reward), relaunches the game and prints what the game does.
 using System;
+using System.IO;
 using System.Linq;
 using Prime31;
 using UnityEngine;
@@ -13,8 +14,9 @@ public static class Program
 
   public static void Main()
   {
-    UnityEngine.Random.InitState(7);
-    scene = GameScene.Build(RuntimePlatform.Android);
+    // A new install: no saved data yet.
+    File.Delete(PlayerPrefs.FilePath);
+    scene = GameScene.Launch(RuntimePlatform.Android, 7);
 
     Frames(1);
     Say("Splash screen: logo shown " + scene.loop.eLANBEVIALogoRenderer.enabled + ", state " + LoopHandler.loopMainState);
@@ -88,6 +90,10 @@ public static class Program
     Touch(scene.loop.buttonCreditsRenderer, "credits");
     Touch(scene.loop.buttonClearDataRenderer, "clear data");
     Say("Clear data: music " + LoopHandler.enableMusic + ", coins kept " + LoopHandler.availableCoins + ", chainsaws " + LoopHandler.chainsawCount + ", unlocked achievements " + SocialGaming.GetUnlockedAchievementsCount() + ", music '" + scene.audio.musicSource.clip.name + "', sound '" + scene.audio.soundFxSource.clip.name + "'");
+
+    scene = GameScene.Launch(RuntimePlatform.Android, 7);
+    Frames(1);
+    Say("Relaunch, saved data read back: coins " + LoopHandler.availableCoins + ", lives " + LoopHandler.lifeCount + ", chainsaws " + LoopHandler.chainsawCount + ", shotguns " + LoopHandler.shotgunCount + ", coin request " + LoopHandler.needFetchingCoins);
 
     LoopHandler.availableCoins += 50;
     Frames(1);

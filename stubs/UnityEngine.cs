@@ -413,7 +413,8 @@ namespace UnityEngine
     public static void DeleteAll() => Values.Clear();
     public static void Save() => File.WriteAllLines(FilePath, Values.Select(pair => pair.Key + "=" + pair.Value));
 
-    internal static void Reset() => values = new Dictionary<string, int>();
+    /// <summary>As at a new launch: the saved values are read from the file again at their next use.</summary>
+    internal static void Reload() => values = null;
   }
 
   public struct Color
@@ -516,13 +517,14 @@ namespace UnityEngine
     internal static List<Object> destroyQueue = new List<Object>();
     private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
-    /// <summary>Begins from an empty scene, empty PlayerPrefs and time 0.</summary>
+    /// <summary>Begins from an empty scene and time 0, as a new launch does: PlayerPrefs are read from
+    /// their file at their first use.</summary>
     public static void NewScene()
     {
       sceneObjects = new List<GameObject>();
       coroutines = new List<Coroutine>();
       destroyQueue = new List<Object>();
-      PlayerPrefs.Reset();
+      PlayerPrefs.Reload();
       LightmapSettings.lightmaps = new LightmapData[0];
       Time.time = 0;
       Time.frameCount = 0;

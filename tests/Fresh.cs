@@ -1,34 +1,26 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
+using System.IO;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Starts a test as a new process would: every static of the game and of the stand-ins back to its
-/// first value, then the scene that the example builds.
+/// Starts a test as a new process would, with the example's launch of the game.
 /// </summary>
 public static class Fresh
 {
   public const float FRAME_TIME = 1f / 30f;
 
-  private static readonly List<(FieldInfo field, object value)> firstValues = typeof(LoopHandler).Assembly.GetTypes()
-    .Concat(typeof(Prime31.PlayGameServices).Assembly.GetTypes())
-    .Where(type => !type.ContainsGenericParameters)
-    .SelectMany(type => type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-    .Where(field => !field.IsLiteral && !field.IsInitOnly)
-    .Select(field => (field, field.GetValue(null))).ToList();
+  private static readonly string savedDataFile = Path.Combine(AppContext.BaseDirectory, "playerprefs.txt");
 
-  public static GameScene Scene(RuntimePlatform platform = RuntimePlatform.Android)
+  /// <summary>Launches the game on saved data of the test's own: empty at first, and on a relaunch what
+  /// the launches before it saved.</summary>
+  public static GameScene Scene(RuntimePlatform platform = RuntimePlatform.Android, bool relaunch = false)
   {
-    // Arrays and collections are copied, so what a test adds to them goes with it.
-    foreach ((FieldInfo field, object value) in firstValues)
-      field.SetValue(null, value is Array array ? array.Clone() : value is IEnumerable && !(value is string) ? Activator.CreateInstance(value.GetType()) : value);
-    UnityEngine.Random.InitState(1);
-    return GameScene.Build(platform);
+    Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", savedDataFile);
+    if (!relaunch)
+      File.Delete(savedDataFile);
+    return GameScene.Launch(platform, 1);
   }
 
   public static void Frames(int count) => EngineHost.RunFrames(count, FRAME_TIME);

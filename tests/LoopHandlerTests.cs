@@ -108,12 +108,19 @@ public class LoopHandlerTests
   }
 
   [Fact]
-  public void SavedDataGivesDefaultsAsksCoinsOnFirstLaunchAndSwitchesHowToWhenAllTipsDone()
+  public void SavedDataGivesDefaultsAsksCoinsOnFirstLaunchComesBackAtRelaunchAndSwitchesHowToWhenAllTipsDone()
   {
-    Launch(RuntimePlatform.Android);
+    GameScene scene = Launch(RuntimePlatform.Android);
     Assert.Equal((18, 30, 3), (LoopHandler.chainsawCount, LoopHandler.shotgunCount, LoopHandler.lifeCount));
     Assert.Equal((1, 1, 1), (LoopHandler.enableHowToPlay, LoopHandler.enableMusic, LoopHandler.enableSound));
     Assert.True(LoopHandler.needFetchingCoins);
+    LoopHandler.chainsawCount = 7;
+    ScoreHandler.coinsCollectedCount = 12;
+    scene.stage.SaveData();
+
+    Fresh.Scene(relaunch: true);
+    Fresh.Frames(1);
+    Assert.Equal((12, 7, 3, 1), (LoopHandler.availableCoins, LoopHandler.chainsawCount, LoopHandler.lifeCount, PlayerPrefs.GetInt("first_launch", 0)));
 
     Launch(RuntimePlatform.Android, ("first_launch", 1), ("howTo0-show", 2), ("howTo1-show", 2), ("howTo2-show", 1));
     Assert.False(LoopHandler.needFetchingCoins);
