@@ -37,7 +37,7 @@ public class GameScene
   }
 
   /// <summary>Builds the scene on a new, empty one, for a device of the given platform.</summary>
-  public static GameScene Build(RuntimePlatform platform)
+  private static GameScene Build(RuntimePlatform platform)
   {
     EngineHost.NewScene();
     Application.platform = platform;
