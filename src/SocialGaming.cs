@@ -624,11 +624,12 @@ public class SocialGaming : MonoBehaviour
 	public static void UpdateSocialGaming()
 	{
 		//UpdateSocialGaming
-		if (state == DISABLED || state == DISCONNECTED)
+		if (state != CONNECTED)
 			return;
 
 		// Each achievement fires only from 0, so the request goes out once per player until the
-		// flag is reset to 0.
+		// flag is reset to 0. While sign-in is still in progress nothing is sent or stored; the
+		// loop's next call after sign-in sends it.
 		if (METRO_REACHED == 0 && LoopHandler.metroReachedAch == 1)
 		{
 			METRO_REACHED = 1;

@@ -141,8 +141,11 @@ public class SocialGamingTests
     LoopHandler.metroReachedAch = 1;
     LoopHandler.zombiesSmashedCount = 500;
     SocialGaming.UpdateSocialGaming();
+    SocialGaming.state = SocialGaming.CONNECTING;
+    SocialGaming.UpdateSocialGaming();
     Assert.Empty(PlayGameServices.unlockedAchievements);
     Assert.Equal(0, SocialGaming.GetUnlockedAchievementsCount());
+    Assert.Equal(-1, PlayerPrefs.GetInt("-" + SocialGaming.METRO_ACH_ID, -1));
 
     LoopHandler.metroReachedAch = 0;
     SocialGaming.AuthenticationSucceededEvent(Me);
